@@ -1,0 +1,91 @@
+using System;
+
+namespace Eltatec.StockOptimizer2.Toolbox
+{
+    /// <summary>
+    /// Parameters: high, low, close, in that order.
+    /// </summary>
+    [Function("psdi", typeof(Vector), typeof(Vector), typeof(Vector))]
+    public class PSDI : Function
+    {
+        public override Vector Compute(Analyzer analyzer, object[] parameters, Vector result)
+        {
+            Vector high = parameters[0] as Vector;
+            Vector low = (Vector)parameters[1];
+            Vector close = parameters[2] as Vector;
+
+            int size = Math.Min(Math.Min(high.Size, low.Size), close.Size);
+
+            if (size < 2)
+                return null;
+
+            if (result == null)
+                result = new Vector(Math.Min(Math.Min(high.Capacity, low.Capacity), close.Capacity));
+
+            for (int i = result.Size + 1; i < size; i++)
+            {
+                if ( low[low.Size - size + i] > low[low.Size-size+i-1])
+                {
+                    float v = Math.Max(Math.Max(low[low.Size - size + i] - high[high.Size - size + i], low[low.Size - size + i] - close[close.Size - size + i - 1]), close[close.Size - size + i - 1] - high[high.Size - size + i]);
+                    // The move is divided by v, taken from the same bar and previous close; a v of
+                    // zero yields infinity or NaN.
+                    result.Add((low[low.Size - size + i] - low[low.Size - size + i - 1]) / v * 100);
+                }
+                else
+                    result.Add(0);
+            }
+
+            // The live value repeats the rule with the forming bar against the bar before it.
+            if (low.Current > low[low.Size - 2])
+            {
+                float v = Math.Max(Math.Max(low.Current - high.Current, low.Current - close[close.Size - 2]), close[close.Size - 2] - high.Current);
+                result.Current = (low.Current - low[low.Size - 2]) / v * 100;
+            }
+            else
+                result.Current = 0;
+
+            return result;
+        }
+    }
+
+    [Function("msdi", typeof(Vector), typeof(Vector), typeof(Vector))]
+    public class MSDI : Function
+    {
+        public override Vector Compute(Analyzer analyzer, object[] parameters, Vector result)
+        {
+            Vector high = (Vector)parameters[0];
+            Vector low = (Vector)parameters[1];
+            Vector close = (Vector)parameters[2];
+
+            int size = Math.Min(Math.Min(high.Size, low.Size), close.Size);
+
+            if (size < 2)
+                return null;
+
+            if (result == null)
+                result = new Vector();
+
+            for (int i = result.Size + 1; i < size; i++)
+            {
+                // Counts a fall in high; a bar whose high did not fall gives 0.
+                if (high[high.Size - size + i] < high[high.Size - size + i - 1])
+                {
+                    float v = Math.Max(Math.Max(low[low.Size - size + i] - high[high.Size - size + i], low[low.Size - size + i] - close[close.Size - size + i - 1]), close[close.Size - size + i - 1] - high[high.Size - size + i]);
+                    result.Add((high[high.Size - size + i-1] - high[high.Size - size + i]) / v * 100);
+                }
+                else
+                    result.Add(0);
+            }
+
+            if (high.Current < high[high.Size - 2])
+            {
+                float v = Math.Max(Math.Max(low.Current - high.Current, low.Current - close[close.Size - 2]), close[close.Size - 2] - high.Current);
+                result.Current = (high[high.Size - 2]-high.Current) / v * 100;
+            }
+            else
+                result.Current = 0;
+
+            return result;
+        }
+    }
+}
