@@ -1,0 +1,6 @@
+namespace Eltatec.StockOptimizer2.Trades {
+    public enum TradeType {
+        Long,
+        Short
+    }
+}
