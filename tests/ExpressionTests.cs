@@ -39,6 +39,7 @@ namespace Eltatec.StockOptimizer2.Tests {
 			Assert.Equal(-1, Run("-2 + 1", null));
 			Assert.Equal(3, Run("7 / 2", null));
 			Assert.Equal(3.5f, Run("7.0 / 2", null));
+			Assert.Equal(-1.5f, Run("-3.5 + 2", null));
 			Assert.Equal(1, Run("10 - 4 - 5", null));
 			Assert.Equal(true, Run("1 < 2 && 3 >= 3 || 1 == 2", null));
 			Assert.Equal(false, Run("!(1 <= 2) || 2 != 2", null));
