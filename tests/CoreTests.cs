@@ -148,12 +148,17 @@ namespace Eltatec.StockOptimizer2.Tests {
 		}
 
 		[Fact]
-		public void TextSignalCompilesAndChecksUndefined() {
+		public void TextSignalGivesItsRuleResult() {
 			Analyzer analyzer = Analyzer(10, 11, 12);
 			TextTradeSignal signal = new TextTradeSignal("close(1) > 11");
 			signal.Compile(analyzer);
+			Assert.Equal(TradeBoolean.True, signal.Check(analyzer));
+			signal = new TextTradeSignal("close(1) > 12");
+			signal.Compile(analyzer);
+			Assert.Equal(TradeBoolean.False, signal.Check(analyzer));
+			signal = new TextTradeSignal("close(1) > ma(5, 0, close(1))");
+			signal.Compile(analyzer);
 			Assert.Equal(TradeBoolean.Undefined, signal.Check(analyzer));
-			signal.Reset();
 			Assert.Throws<ArgumentException>(() => new TextTradeSignal("nosuch(1)").Compile(analyzer));
 		}
 	}

@@ -15,12 +15,29 @@ namespace Eltatec.StockOptimizer2.Tests {
 			return new Optimizer(trades, new TradeStrategy(variables), Functions(), bars, 0.5f, 2f, 0f, -3f, -1f, 0, 0, null, callback);
 		}
 
-		static Optimizer Run(Bar[] bars, TradeVariable[] variables, params Trade[] trades) {
+		static Optimizer Run(Func<OptimizerCallback, Optimizer> create) {
 			ManualResetEvent ended = new ManualResetEvent(false);
-			Optimizer optimizer = Create(trades, variables, bars, (c, s) => { if (c == 100 && s == 100) ended.Set(); });
+			Optimizer optimizer = create((c, s) => { if (c == 100 && s == 100) ended.Set(); });
 			optimizer.Start();
 			Assert.True(ended.WaitOne(20000));
 			return optimizer;
+		}
+
+		static Optimizer Run(Bar[] bars, TradeVariable[] variables, params Trade[] trades) {
+			return Run(callback => Create(trades, variables, bars, callback));
+		}
+
+		// One price a bar, 60 apart from start; one long rule, scale 1 and spread 0.5.
+		static TradeJournal Journal(long start, float longSwap, long interval, string[] order) {
+			float[] prices = {90, 95, 105, 110, 98, 92, 101, 120, 80, 85};
+			Bar[] bars = prices.Select((p, i) => new Bar(p, p, p, p, start + 60 * i, 1)).ToArray();
+			Trade[] trades = { new TextTrade(TradeType.Long, "close(1) > 100", "close(1) < 95", "0", "0", "0") };
+			return Run(callback => new Optimizer(trades, new TradeStrategy(new TradeVariable[0]), Functions(), bars, 1f, 0.5f, 0f, longSwap, 0f, interval, 0, order, callback))
+				.OptimizedStrategies.Single().Journal;
+		}
+
+		static object[] Deal(TradeDeal deal) {
+			return new object[] {deal.InTime, deal.InPrice, deal.OutTime, deal.OutPrice, deal.Swap};
 		}
 
 		static TradeStrategy Find(Optimizer optimizer, string name1, int value1, string name2, int value2) {
@@ -56,7 +73,7 @@ namespace Eltatec.StockOptimizer2.Tests {
 		}
 
 		[Fact]
-		public void StopLossAndMaxTimeExits() {
+		public void StopLossMaxTimeExitsAndEntryInterval() {
 			Optimizer optimizer = Run(Bars(closes), new TradeVariable[] { new ValuesVariable("sl", new int[] {0, 4}), new ValuesVariable("max", new int[] {0, 120}) },
 				new TextTrade(TradeType.Long, "close(1) > 10", "close(1) < 10", "$sl", "0", "0", "$max"));
 
@@ -75,10 +92,17 @@ namespace Eltatec.StockOptimizer2.Tests {
 				Assert.False(deal.CloseCondition || deal.CloseTakeProfit);
 			}
 			Assert.True(Find(optimizer, "sl", 0, "max", 0).Journal[0].CloseCondition);
+
+			// Interval 300: the start at 420 is within 300 of the entry at 180, so the next entry
+			// waits for the start at 480.
+			TradeJournal journal = Journal(60, 0, 300, null);
+			Assert.Equal(2, journal.Size);
+			Assert.Equal(new object[] {180L, 105.5f, 360L, 92f, 0f}, Deal(journal[0]));
+			Assert.Equal(new object[] {480L, 120.5f, 540L, 80f, 0f}, Deal(journal[1]));
 		}
 
 		[Fact]
-		public void ShortDealsPayTheSpreadOnExitAndSwapIsChargedAcrossADay() {
+		public void ShortDealsPayTheSpreadOnExitAndSwapIsChargedOnceAcrossADay() {
 			float[] prices = {5, 20, 22, 26, 8, 12};
 			Bar[] bars = Bars(prices).Select((b, i) => new Bar(b.open, b.low, b.high, b.close, 86220 + 60 * i, 1)).ToArray();
 			Optimizer optimizer = Run(bars, new TradeVariable[0],
@@ -90,6 +114,12 @@ namespace Eltatec.StockOptimizer2.Tests {
 			Assert.Equal(new object[] {TradeType.Long, 86280L, 21f, 86460L, 8f, 3f}, new object[] {journal[0].Type, journal[0].InTime, journal[0].InPrice, journal[0].OutTime, journal[0].OutPrice, journal[0].Swap});
 			Assert.Equal(new object[] {TradeType.Short, 86460L, 8f, 86520L, 13f, 0f}, new object[] {journal[1].Type, journal[1].InTime, journal[1].InPrice, journal[1].OutTime, journal[1].OutPrice, journal[1].Swap});
 			Assert.Equal(-39f, journal.GetReport(0.5f, 0, 0).TotalBalance);
+
+			// Four prices a bar: the deal held over midnight pays the long swap of 2 once.
+			journal = Journal(86220, 2, 0, new[] {"open", "low", "high", "close"});
+			Assert.Equal(2, journal.Size);
+			Assert.Equal(new object[] {86340L, 105.5f, 86520L, 92f, -2f}, Deal(journal[0]));
+			Assert.Equal(new object[] {86580L, 101.5f, 86700L, 80f, 0f}, Deal(journal[1]));
 		}
 
 		[Fact]

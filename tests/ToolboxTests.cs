@@ -140,10 +140,9 @@ namespace Eltatec.StockOptimizer2.Tests {
 			Assert.Equal(2, bears.ArrayShift);
 			Series(Map(ema.Length, i => high[i + 2] - ema[i]), analyzer.Compute("bullspower", h, 3, 1, c));
 
-			// psdi counts a rise in the second series, msdi a fall in the first.
-			Func<int, float> divisor = i => new[] {low[i] - high[i], low[i] - x[i - 1], x[i - 1] - high[i]}.Max();
-			Series(Map(x.Length - 1, j => low[j + 1] > low[j] ? (low[j + 1] - low[j]) / divisor(j + 1) * 100 : 0), analyzer.Compute("psdi", h, l, c));
-			Series(Map(x.Length - 1, j => high[j + 1] < high[j] ? (high[j] - high[j + 1]) / divisor(j + 1) * 100 : 0), analyzer.Compute("msdi", h, l, c));
+			// psdi: the rise in high over the true range; msdi: the fall in low.
+			Series(Map(x.Length - 1, j => high[j + 1] > high[j] ? (high[j + 1] - high[j]) / tr[j + 1] * 100 : 0), analyzer.Compute("psdi", l, h, c));
+			Series(Map(x.Length - 1, j => low[j + 1] < low[j] ? (low[j] - low[j + 1]) / tr[j + 1] * 100 : 0), analyzer.Compute("msdi", l, h, c));
 
 			// regator(3, 1, 0, close, 2, 2): |ma2 two bars back - ma3 one bar back| from bar 3 on.
 			Vector regator = analyzer.Compute("regator", 3, 1, 0, c, 2, 2);

@@ -3,7 +3,7 @@ using System;
 namespace Eltatec.StockOptimizer2.Toolbox
 {
     /// <summary>
-    /// Parameters: high, low, close, in that order.
+    /// Parameters: low, high, close, in that order, as for tr; msdi takes the same.
     /// </summary>
     [Function("psdi", typeof(Vector), typeof(Vector), typeof(Vector))]
     public class PSDI : Function
@@ -67,7 +67,7 @@ namespace Eltatec.StockOptimizer2.Toolbox
 
             for (int i = result.Size + 1; i < size; i++)
             {
-                // Counts a fall in high; a bar whose high did not fall gives 0.
+                // Counts a fall in the first parameter, the low; a bar whose low did not fall gives 0.
                 if (high[high.Size - size + i] < high[high.Size - size + i - 1])
                 {
                     float v = Math.Max(Math.Max(low[low.Size - size + i] - high[high.Size - size + i], low[low.Size - size + i] - close[close.Size - size + i - 1]), close[close.Size - size + i - 1] - high[high.Size - size + i]);

@@ -35,9 +35,7 @@ namespace Eltatec.StockOptimizer2.Core {
 
             this.scale = scale; this.spread = spread; this.comission = comission;
             this.longSwap = longSwap; this.shortSwap = shortSwap;
-            // The interval argument is not stored; the field stays 0, so the spacing check between
-            // entries always passes.
-            this.interval = 0;
+            this.interval = interval;
             this.delay = delay;
             
             if (order == null) this.order = new int[] {3};
@@ -216,7 +214,7 @@ namespace Eltatec.StockOptimizer2.Core {
                                     
 
                                     //swap
-                                    if ( i != 0 ) {
+                                    if ( i != 0 && j == order[0] ) {
                                         //проверяем, прошел ли день
                                         long is_swap = bars[i].time / 86400 - bars[i-1].time / 86400;
                                         if ( is_swap > 0 )

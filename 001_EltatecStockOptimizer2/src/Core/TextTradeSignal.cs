@@ -4,7 +4,7 @@ using Eltatec.StockOptimizer2.Trades;
 
 namespace Eltatec.StockOptimizer2.Core {
     /// <summary>
-    /// Check returns Undefined for every result, and signal is never read.
+    /// Check returns Undefined for a null result, and signal is never read.
     /// </summary>
     public class TextTradeSignal {
         public TextTradeSignal(string expr) {
@@ -20,7 +20,7 @@ namespace Eltatec.StockOptimizer2.Core {
             if (o == null)
                 return TradeBoolean.Undefined;
 
-            return TradeBoolean.Undefined;
+            return (bool) o ? TradeBoolean.True : TradeBoolean.False;
         }
 
         public void Reset() {
