@@ -51,6 +51,8 @@ namespace Eltatec.StockOptimizer2.Tests {
 			Series(buckets.Select(g => g.Max(b => b.high)).ToArray(), analyzer.Compute("high", 5));
 			Series(buckets.Select(g => g.Last().close).ToArray(), analyzer.Compute("close", 5));
 			Series(buckets.Select(g => (float) g.Sum(b => b.volume)).ToArray(), analyzer.Compute("volume", 5));
+			// Buckets of 120: the first holds the bar at 60 alone.
+			Series(bars.GroupBy(b => b.time / 120).Select(g => (float) g.Sum(b => b.volume)).ToArray(), analyzer.Compute("volume", 2));
 
 			// Built bar by bar, the resampled series come out the same.
 			Analyzer stepwise = Analyzer(new Bar[0]);

@@ -35,10 +35,10 @@ namespace Eltatec.StockOptimizer2.Kernel {
 				DataVector dv = (DataVector) result;
 				while (dv.Bar < vector.Size) {
 					if (vector[dv.Bar].time / scale - dv.Time / scale > 0) {
-						// A new bucket starts at 0; its first bar's volume joins through the
-						// previous-bar term on the next step, or through the final line.
+						// A new bucket starts with its first bar's volume; the running sum takes
+						// that bar in through the previous-bar term on the next step.
 						dv.Volume = 0;
-						result.Add(0);
+						result.Add(vector[dv.Bar].volume);
 						dv.Time = vector[dv.Bar].time;
 					}  else {
 						// Folds the previous bar into the running sum; Current then adds this bar.
