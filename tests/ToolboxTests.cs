@@ -28,7 +28,7 @@ namespace Eltatec.StockOptimizer2.Tests {
 				} else if (method == 2)
 					r[j] = Enumerable.Range(0, p).Sum(i => v[j + i] * (i + 1)) / (p * (p + 1) / 2f);
 				else
-					r[j] = (Mean(v, j, p) * p - r[j - 1] + v[j + p - 1]) / p;
+					r[j] = (r[j - 1] * (p - 1) + v[j + p - 1]) / p;
 			}
 			return r;
 		}
@@ -141,8 +141,11 @@ namespace Eltatec.StockOptimizer2.Tests {
 			Series(Map(ema.Length, i => high[i + 2] - ema[i]), analyzer.Compute("bullspower", h, 3, 1, c));
 
 			// psdi: the rise in high over the true range; msdi: the fall in low.
-			Series(Map(x.Length - 1, j => high[j + 1] > high[j] ? (high[j + 1] - high[j]) / tr[j + 1] * 100 : 0), analyzer.Compute("psdi", l, h, c));
-			Series(Map(x.Length - 1, j => low[j + 1] < low[j] ? (low[j] - low[j + 1]) / tr[j + 1] * 100 : 0), analyzer.Compute("msdi", l, h, c));
+			Vector psdi = analyzer.Compute("psdi", l, h, c), msdi = analyzer.Compute("msdi", l, h, c);
+			Series(Map(x.Length - 1, j => high[j + 1] > high[j] ? (high[j + 1] - high[j]) / tr[j + 1] * 100 : 0), psdi);
+			Series(Map(x.Length - 1, j => low[j + 1] < low[j] ? (low[j] - low[j + 1]) / tr[j + 1] * 100 : 0), msdi);
+			// The first value belongs to bar 1.
+			Assert.Equal(new[] {1, 1}, new[] {psdi.ArrayShift, msdi.ArrayShift});
 
 			// regator(3, 1, 0, close, 2, 2): |ma2 two bars back - ma3 one bar back| from bar 3 on.
 			Vector regator = analyzer.Compute("regator", 3, 1, 0, c, 2, 2);

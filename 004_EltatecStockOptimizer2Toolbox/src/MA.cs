@@ -141,11 +141,9 @@ namespace Eltatec.StockOptimizer2.Toolbox
                             }
                             else
                             {
-                                temp = 0;
-                                for (int i = k - period; i < k; i++)
-                                    temp = temp + (float)values[i];
-                                // Smoothed rule: window sum minus the previous average plus the
-                                // newest value, all over period.
+                                // Smoothed rule: the previous sum (previous average times period)
+                                // minus the previous average plus the newest value, all over period.
+                                temp = result.Current * period;
                                 result.Add((temp - result.Current + values[k - 1]) / period);
                             }
                         }
@@ -161,9 +159,7 @@ namespace Eltatec.StockOptimizer2.Toolbox
                         }
                         else
                         {
-                            temp = 0;
-                            for (int i = values.Size - period; i < values.Size; i++)
-                                temp = temp + (float)values[i];
+                            temp = result[result.Size - 2] * period;
                             result.Current = (temp - result[result.Size - 2] + values.Current) / period;
                         }
                     }

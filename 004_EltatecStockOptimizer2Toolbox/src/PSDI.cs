@@ -20,7 +20,11 @@ namespace Eltatec.StockOptimizer2.Toolbox
                 return null;
 
             if (result == null)
+            {
                 result = new Vector(Math.Min(Math.Min(high.Capacity, low.Capacity), close.Capacity));
+                // The first value needs a previous bar, so it belongs to bar 1.
+                result.ArrayShift = 1;
+            }
 
             for (int i = result.Size + 1; i < size; i++)
             {
@@ -63,7 +67,10 @@ namespace Eltatec.StockOptimizer2.Toolbox
                 return null;
 
             if (result == null)
+            {
                 result = new Vector();
+                result.ArrayShift = 1;
+            }
 
             for (int i = result.Size + 1; i < size; i++)
             {
