@@ -40,6 +40,12 @@ namespace Eltatec.StockOptimizer2.Tests {
 			Assert.Equal(15, frozen.Value);
 			Assert.Equal(1, frozen.ValueCount);
 			Assert.False(frozen.NextValue());
+			// A step of 0 counts by 1; a negative one by its size.
+			Assert.Equal(11, new RangeVariable("z", 10, 20, 0).ValueCount);
+			range = new RangeVariable("n", 10, 20, -5);
+			Assert.Equal(3, range.ValueCount);
+			Assert.True(range.NextValue());
+			Assert.Equal(15, range.Value);
 
 			ValuesVariable values = new ValuesVariable("v", new int[] {3, 1, 4});
 			Assert.Equal(3, values.ValueCount);

@@ -27,13 +27,14 @@ namespace Eltatec.StockOptimizer2.Tests {
 			return Run(callback => Create(trades, variables, bars, callback));
 		}
 
-		// One price a bar, 60 apart from start; one long rule, scale 1 and spread 0.5.
-		static TradeJournal Journal(long start, float longSwap, long interval, string[] order) {
+		// One price a bar, 60 apart from start; one long rule over the levels in turn, scale 1 and
+		// spread 0.5. The journal is the last level's.
+		static TradeJournal Journal(long start, float longSwap, long interval, long delay, string[] order, params int[] levels) {
 			float[] prices = {90, 95, 105, 110, 98, 92, 101, 120, 80, 85};
 			Bar[] bars = prices.Select((p, i) => new Bar(p, p, p, p, start + 60 * i, 1)).ToArray();
-			Trade[] trades = { new TextTrade(TradeType.Long, "close(1) > 100", "close(1) < 95", "0", "0", "0") };
-			return Run(callback => new Optimizer(trades, new TradeStrategy(new TradeVariable[0]), Functions(), bars, 1f, 0.5f, 0f, longSwap, 0f, interval, 0, order, callback))
-				.OptimizedStrategies.Single().Journal;
+			Trade[] trades = { new TextTrade(TradeType.Long, "close(1) > $level", "close(1) < 95", "0", "0", "0") };
+			return Run(callback => new Optimizer(trades, new TradeStrategy(new TradeVariable[] { new ValuesVariable("level", levels) }), Functions(), bars, 1f, 0.5f, 0f, longSwap, 0f, interval, delay, order, callback))
+				.OptimizedStrategies.Single(s => s["level"] == levels[levels.Length - 1]).Journal;
 		}
 
 		static object[] Deal(TradeDeal deal) {
@@ -73,7 +74,7 @@ namespace Eltatec.StockOptimizer2.Tests {
 		}
 
 		[Fact]
-		public void StopLossMaxTimeExitsAndEntryInterval() {
+		public void StopLossMaxTimeExitsAndEntryIntervalAndDelay() {
 			Optimizer optimizer = Run(Bars(closes), new TradeVariable[] { new ValuesVariable("sl", new int[] {0, 4}), new ValuesVariable("max", new int[] {0, 120}) },
 				new TextTrade(TradeType.Long, "close(1) > 10", "close(1) < 10", "$sl", "0", "0", "$max"));
 
@@ -95,10 +96,21 @@ namespace Eltatec.StockOptimizer2.Tests {
 
 			// Interval 300: the start at 420 is within 300 of the entry at 180, so the next entry
 			// waits for the start at 480.
-			TradeJournal journal = Journal(60, 0, 300, null);
+			TradeJournal journal = Journal(60, 0, 300, 0, null, 100);
 			Assert.Equal(2, journal.Size);
 			Assert.Equal(new object[] {180L, 105.5f, 360L, 92f, 0f}, Deal(journal[0]));
 			Assert.Equal(new object[] {480L, 120.5f, 540L, 80f, 0f}, Deal(journal[1]));
+
+			// Delay 120: the starts at 180 and 420 enter at 300 and 540, at those bars' prices.
+			journal = Journal(60, 0, 0, 120, null, 100);
+			Assert.Equal(2, journal.Size);
+			Assert.Equal(new object[] {300L, 98.5f, 360L, 92f, 0f}, Deal(journal[0]));
+			Assert.Equal(new object[] {540L, 80.5f, 600L, 85f, 0f}, Deal(journal[1]));
+			// A start still pending when a pass ends (level 115 at 480, delay 180) is not carried
+			// into the next pass (level 100).
+			journal = Journal(60, 0, 0, 180, null, 115, 100);
+			Assert.Equal(1, journal.Size);
+			Assert.Equal(new object[] {360L, 92.5f, 540L, 80f, 0f}, Deal(journal[0]));
 		}
 
 		[Fact]
@@ -116,7 +128,7 @@ namespace Eltatec.StockOptimizer2.Tests {
 			Assert.Equal(-39f, journal.GetReport(0.5f, 0, 0).TotalBalance);
 
 			// Four prices a bar: the deal held over midnight pays the long swap of 2 once.
-			journal = Journal(86220, 2, 0, new[] {"open", "low", "high", "close"});
+			journal = Journal(86220, 2, 0, 0, new[] {"open", "low", "high", "close"}, 100);
 			Assert.Equal(2, journal.Size);
 			Assert.Equal(new object[] {86340L, 105.5f, 86520L, 92f, -2f}, Deal(journal[0]));
 			Assert.Equal(new object[] {86580L, 101.5f, 86700L, 80f, 0f}, Deal(journal[1]));
@@ -126,6 +138,7 @@ namespace Eltatec.StockOptimizer2.Tests {
 		public void UnknownFunctionEndsWithNoStrategies() {
 			Optimizer optimizer = Run(Bars(closes), new TradeVariable[0], new TextTrade(TradeType.Long, "nosuch(1) > 10", "close(1) < 10", "0", "0", "0"));
 			Assert.Null(optimizer.OptimizedStrategies);
+			Assert.True(optimizer.IsCompleted);
 		}
 
 		static Optimizer Long(ManualResetEvent started, ManualResetEvent ended, Func<int> count) {

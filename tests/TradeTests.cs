@@ -6,16 +6,17 @@ namespace Eltatec.StockOptimizer2.Tests {
 	public class TradeTests {
 		[Fact]
 		public void TextTradeSubstitutesVariablesAndEvaluatesRules() {
+			// "s" comes first and is a prefix of "sl": only the whole name is replaced.
 			TradeStrategy strategy = new TradeStrategy(new TradeVariable[] {
-				new RangeVariable("period", 3, 3, 1), new ValuesVariable("sl", new int[] {25}) });
+				new ConstantVariable("s", 4), new RangeVariable("period", 3, 3, 1), new ValuesVariable("sl", new int[] {25}) });
 			TextTrade trade = new TextTrade(TradeType.Long, "close(1) > ma($period, 0, close(1))", "close(1) < ma($period, 0, close(1))",
-				"$sl", "$sl * 2", "0", "60 * 5");
+				"$sl", "$sl * 2", "$s", "60 * 5");
 			Analyzer analyzer = Helpers.Analyzer(10, 11);
 			trade.Setup(strategy, analyzer);
 
 			Assert.Equal(25f, trade.SL);
 			Assert.Equal(50f, trade.TP);
-			Assert.Equal(0f, trade.TS);
+			Assert.Equal(4f, trade.TS);
 			Assert.Equal(300, trade.MaxTime);
 			Assert.Equal(TradeBoolean.Undefined, trade.Start(analyzer));
 			Assert.Equal(TradeBoolean.Undefined, trade.End(analyzer));

@@ -143,6 +143,7 @@ namespace Eltatec.StockOptimizer2.Core {
                         m.Trade.Setup(s, analyzer);
                         m.CanTrade = false;
                         m.Deal = null;
+                        m.StartTime = 0;
                     }
 
                     analyzer.Clear();
@@ -178,10 +179,9 @@ namespace Eltatec.StockOptimizer2.Core {
                                     if ( (m.StartTime == 0) && (( bars[i].time - prev ) >= interval ) && m.Start(analyzer) ) 
                                         m.StartTime = analyzer.Time + delay;
                                     
-                                    // While StartTime is 0 this condition is false, so a deal only
-                                    // opens once a pending start exists. Any time at or before
-                                    // StartTime opens it at the current tick price.
-                                    if (m.StartTime >= analyzer.Time) {
+                                    // A deal only opens once a pending start exists, at the first
+                                    // tick at or after StartTime and at that tick's price.
+                                    if ((m.StartTime != 0) && (analyzer.Time >= m.StartTime)) {
                                         m.TrallingEnable = false;                                        
                                         m.StopLoss = m.Trade.SL;                                        
 
@@ -337,8 +337,9 @@ namespace Eltatec.StockOptimizer2.Core {
                 }    
             } catch {
                 // Any exception, including ThreadAbortException, leaves no results but still
-                // reports 100%. The thread field stays set, so IsCompleted stays false.
+                // reports 100%, and IsCompleted becomes true.
                 optimizedStrategies = null;
+                this.thread = null;
                 if (callback != null)
                     callback(100, 100);
             }

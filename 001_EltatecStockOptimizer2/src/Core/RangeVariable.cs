@@ -42,9 +42,8 @@ namespace Eltatec.StockOptimizer2.Core {
         public RangeVariable(string name, int start, int end, int step) : base(name) {
             this.start = Math.Min(start, end);
             this.end = Math.Max(start, end);
-            // A negative step becomes 0. With step 0, ValueCount divides by zero, and NextValue
-            // never passes end, so the enumeration never ends.
-            this.step = Math.Max(step, 0);
+            // A negative step counts by its size, as the bounds are ordered; a step of 0 becomes 1.
+            this.step = Math.Max(Math.Abs(step), 1);
 
             Restart();
         }

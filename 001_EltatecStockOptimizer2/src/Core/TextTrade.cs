@@ -1,4 +1,5 @@
 using System;
+using System.Text.RegularExpressions;
 
 using Eltatec.StockOptimizer2.Vm;
 using Eltatec.StockOptimizer2.Vm.Compiler;
@@ -34,14 +35,14 @@ namespace Eltatec.StockOptimizer2.Core {
             string _ts = ts;
             string _maxTime = maxTime;
             foreach(TradeVariable v in strategy.Variables) {
-                // Replace is plain text, so with variables "a" and "ab", replacing "$a" first
-                // corrupts "$ab".
-                s = s.Replace("$" + v.Name, v.Value.ToString());
-                e = e.Replace("$" + v.Name, v.Value.ToString());
-                _sl = _sl.Replace("$" + v.Name, v.Value.ToString());
-                _tp = _tp.Replace("$" + v.Name, v.Value.ToString());
-                _ts = _ts.Replace("$" + v.Name, v.Value.ToString());
-                _maxTime = _maxTime.Replace("$" + v.Name, v.Value.ToString());
+                // Only the whole name is replaced, so with variables "a" and "ab", "$a" leaves "$ab".
+                string name = @"\$" + Regex.Escape(v.Name) + @"\b";
+                s = Regex.Replace(s, name, v.Value.ToString());
+                e = Regex.Replace(e, name, v.Value.ToString());
+                _sl = Regex.Replace(_sl, name, v.Value.ToString());
+                _tp = Regex.Replace(_tp, name, v.Value.ToString());
+                _ts = Regex.Replace(_ts, name, v.Value.ToString());
+                _maxTime = Regex.Replace(_maxTime, name, v.Value.ToString());
             }
 
             this.startCode = Expression.Compile(s, analyzer);
