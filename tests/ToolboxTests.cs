@@ -130,6 +130,7 @@ namespace Eltatec.StockOptimizer2.Tests {
 
 			float[] raw = Map(x.Length - 1, i => volume[i + 1] * (x[i + 1] - x[i]));
 			Series(raw, analyzer.Compute("rawfi", c, v));
+			Assert.Equal(1, analyzer.Compute("rawfi", c, v).ArrayShift);
 			Vector fi = analyzer.Compute("fi", 2, 0, c, v);
 			Series(Average(0, raw, 2), fi);
 			Assert.Equal(2, fi.ArrayShift);

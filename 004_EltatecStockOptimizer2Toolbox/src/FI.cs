@@ -18,7 +18,10 @@ namespace Eltatec.StockOptimizer2.Toolbox
                 return null;
 
             if (result == null)
+            {
                 result = new Vector();
+                result.ArrayShift = 1;
+            }
 
             // Starting at result.Size + 1 leaves no value for the first bar, so output j belongs
             // to input j + 1.
