@@ -17,7 +17,7 @@ namespace Eltatec.StockOptimizer2.Toolbox
                 _ma = analyzer["ma"];
             }
 
-            Vector ma = analyzer.Compute(_ma, parameters[1],parameters[2], (Vector)parameters[3]);
+            Vector ma = analyzer.Compute(_ma, parameters[1],parameters[2], parameters[3]);
 
             result = analyzer.Compute(sub, parameters[0], ma);
 

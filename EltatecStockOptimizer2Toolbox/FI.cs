@@ -30,10 +30,10 @@ namespace Eltatec.StockOptimizer2.Toolbox
                 if (i == 0)
                     result.Add(0);
                 else
-                    result.Add((float)(volume[volume.Size - size + i] * (close[close.Size - size + i] - close[close.Size - size + i - 1])));
+                    result.Add(volume[volume.Size - size + i] * (close[close.Size - size + i] - close[close.Size - size + i - 1]));
             }
             // The live value uses the forming bar's volume and its change from the previous close.
-            result.Current = (float)(volume.Current * (close.Current - close[close.Size - 2]));
+            result.Current = volume.Current * (close.Current - close[close.Size - 2]);
             return result;
         }
     }

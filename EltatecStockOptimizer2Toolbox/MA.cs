@@ -47,7 +47,7 @@ namespace Eltatec.StockOptimizer2.Toolbox
                         {
                             temp = 0;
                             for (int i = k - period; i < k; i++)
-                                temp = temp + (float)values[i];
+                                temp = temp + values[i];
                             result.Add(temp / period);
                         }
                         else
@@ -59,12 +59,12 @@ namespace Eltatec.StockOptimizer2.Toolbox
                     if ( result.Size == 1 )
                     {
                         temp = 0;
-                        for ( int i = values.Size - (int)parameters[0]; i < values.Size ; i++ )
-                            temp = temp + (float)values[i];
+                        for ( int i = values.Size - period; i < values.Size ; i++ )
+                            temp = temp + values[i];
                         result.Current = temp / period;
                     }
                     else
-                        result.Current = (result[result.Size - 2] * period - values[values.Size - (int)parameters[0] - 1] + values.Current) / period;
+                        result.Current = (result[result.Size - 2] * period - values[values.Size - period - 1] + values.Current) / period;
                     
                     return result;
                 }
@@ -112,7 +112,7 @@ namespace Eltatec.StockOptimizer2.Toolbox
                         {
                             temp = 0;
                             for (int k = i - period; k < i; k++)
-                                temp = temp + (float)values[k] * (k - result.Size + 1);
+                                temp = temp + values[k] * (k - result.Size + 1);
                             result.Add(temp / sum);
                         }
                     }
@@ -120,7 +120,7 @@ namespace Eltatec.StockOptimizer2.Toolbox
                     {
                         temp = 0;
                         for ( int i = values.Size - period; i < values.Size ; i++ )
-                            temp = temp + (float)values[i] * (i - result.Size + 2);
+                            temp = temp + values[i] * (i - result.Size + 2);
                         result.Current = temp / sum;
                     }
                     return result;
@@ -136,7 +136,7 @@ namespace Eltatec.StockOptimizer2.Toolbox
                             {
                                 temp = 0;
                                 for (int i = k - period; i < k; i++)
-                                    temp = temp + (float)values[i];
+                                    temp = temp + values[i];
                                 result.Add(temp / period);
                             }
                             else
@@ -154,7 +154,7 @@ namespace Eltatec.StockOptimizer2.Toolbox
                         {
                             temp = 0;
                             for (int i = values.Size - period; i < values.Size; i++)
-                                temp = temp + (float)values[i];
+                                temp = temp + values[i];
                             result.Current = temp / period;
                         }
                         else

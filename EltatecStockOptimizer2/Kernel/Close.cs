@@ -27,7 +27,7 @@ namespace Eltatec.StockOptimizer2.Kernel {
 			if (scale == 60) {
 				int i1;
 				for (i1 = result.Size; i1< vector.Size; i1++) {
-					result.Add(vector[i1].close);;
+					result.Add(vector[i1].close);
 				}
 				result.Current = vector.Current.close;
 

@@ -42,7 +42,7 @@ namespace Eltatec.StockOptimizer2.Kernel {
 					if (vector[dv.Bar].low < result.Current) {
 						result.Current = vector[dv.Bar].low;
 					}
-					dv.Bar++;;
+					dv.Bar++;
 				}
 
 				// Recheck covers the last bar changing through tick merging after it was consumed.

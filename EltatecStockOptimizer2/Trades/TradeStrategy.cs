@@ -25,8 +25,7 @@ namespace Eltatec.StockOptimizer2.Trades {
                 tempVariables[i] = (TradeVariable) variables[i].Clone();
             }
 
-            TradeStrategy strategy = new TradeStrategy(tempVariables);
-            return strategy;
+            return new TradeStrategy(tempVariables);
         }
 
         public TradeVariable[] Variables {
