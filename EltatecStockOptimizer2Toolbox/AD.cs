@@ -30,36 +30,33 @@ namespace Eltatec.StockOptimizer2.Toolbox
             Vector E = analyzer.Compute(div, D, A);
             Vector F = analyzer.Compute(mul, E, parameters[3]);
 
-            // Computes the same per-bar value as F, written as one expression.
-            Vector G = analyzer.Compute(mul, analyzer.Compute(div, analyzer.Compute(sub, analyzer.Compute(sub, parameters[2], parameters[0]), analyzer.Compute(sub, parameters[1], parameters[2])), analyzer.Compute(sub, parameters[1], parameters[0])), parameters[3]);
-
-            if (G == null)
+            if (F == null)
                 return null;
 
             if (result == null)
-                result = new Vector(G.Capacity);
+                result = new Vector(F.Capacity);
 
             // Cumulative sum of the per-bar values.
-            for (int i = result.Size; i < G.Size; i++)
+            for (int i = result.Size; i < F.Size; i++)
             {
                 // A bar with zero range divides 0 by 0; such bars add nothing instead of poisoning
                 // the running total.
-                if (G[i].Equals(float.NaN))
-                    G[i] = 0;
+                if (F[i].Equals(float.NaN))
+                    F[i] = 0;
 
                 if (i == 0)
-                    result.Add(G[i]);
+                    result.Add(F[i]);
                 else
-                    result.Add(result.Current + G[i]);
+                    result.Add(result.Current + F[i]);
             }
 
-            if (G.Current.Equals(float.NaN))
-                G.Current = 0;
+            if (F.Current.Equals(float.NaN))
+                F.Current = 0;
 
             if (result.Size == 1)
-                result.Current = G.Current;
+                result.Current = F.Current;
             else
-                result.Current = result[result.Size - 2] + G.Current;
+                result.Current = result[result.Size - 2] + F.Current;
 
             return result;
  
