@@ -10,40 +10,40 @@ namespace Eltatec.StockOptimizer2.Toolbox
     {
         public override Vector Compute(Analyzer analyzer, object[] parameters, Vector result)
         {
-            Vector high = parameters[0] as Vector;
-            Vector low = (Vector)parameters[1];
+            Vector low = parameters[0] as Vector;
+            Vector high = (Vector)parameters[1];
             Vector close = parameters[2] as Vector;
 
-            int size = Math.Min(Math.Min(high.Size, low.Size), close.Size);
+            int size = Math.Min(Math.Min(low.Size, high.Size), close.Size);
 
             if (size < 2)
                 return null;
 
             if (result == null)
             {
-                result = new Vector(Math.Min(Math.Min(high.Capacity, low.Capacity), close.Capacity));
+                result = new Vector(Math.Min(Math.Min(low.Capacity, high.Capacity), close.Capacity));
                 // The first value needs a previous bar, so it belongs to bar 1.
                 result.ArrayShift = 1;
             }
 
             for (int i = result.Size + 1; i < size; i++)
             {
-                if ( low[low.Size - size + i] > low[low.Size-size+i-1])
+                if ( high[high.Size - size + i] > high[high.Size-size+i-1])
                 {
-                    float v = Math.Max(Math.Max(low[low.Size - size + i] - high[high.Size - size + i], low[low.Size - size + i] - close[close.Size - size + i - 1]), close[close.Size - size + i - 1] - high[high.Size - size + i]);
+                    float v = Math.Max(Math.Max(high[high.Size - size + i] - low[low.Size - size + i], high[high.Size - size + i] - close[close.Size - size + i - 1]), close[close.Size - size + i - 1] - low[low.Size - size + i]);
                     // The move is divided by v, taken from the same bar and previous close; a v of
                     // zero yields infinity or NaN.
-                    result.Add((low[low.Size - size + i] - low[low.Size - size + i - 1]) / v * 100);
+                    result.Add((high[high.Size - size + i] - high[high.Size - size + i - 1]) / v * 100);
                 }
                 else
                     result.Add(0);
             }
 
             // The live value repeats the rule with the forming bar against the bar before it.
-            if (low.Current > low[low.Size - 2])
+            if (high.Current > high[high.Size - 2])
             {
-                float v = Math.Max(Math.Max(low.Current - high.Current, low.Current - close[close.Size - 2]), close[close.Size - 2] - high.Current);
-                result.Current = (low.Current - low[low.Size - 2]) / v * 100;
+                float v = Math.Max(Math.Max(high.Current - low.Current, high.Current - close[close.Size - 2]), close[close.Size - 2] - low.Current);
+                result.Current = (high.Current - high[high.Size - 2]) / v * 100;
             }
             else
                 result.Current = 0;
@@ -57,11 +57,11 @@ namespace Eltatec.StockOptimizer2.Toolbox
     {
         public override Vector Compute(Analyzer analyzer, object[] parameters, Vector result)
         {
-            Vector high = (Vector)parameters[0];
-            Vector low = (Vector)parameters[1];
+            Vector low = (Vector)parameters[0];
+            Vector high = (Vector)parameters[1];
             Vector close = (Vector)parameters[2];
 
-            int size = Math.Min(Math.Min(high.Size, low.Size), close.Size);
+            int size = Math.Min(Math.Min(low.Size, high.Size), close.Size);
 
             if (size < 2)
                 return null;
@@ -75,19 +75,19 @@ namespace Eltatec.StockOptimizer2.Toolbox
             for (int i = result.Size + 1; i < size; i++)
             {
                 // Counts a fall in the first parameter, the low; a bar whose low did not fall gives 0.
-                if (high[high.Size - size + i] < high[high.Size - size + i - 1])
+                if (low[low.Size - size + i] < low[low.Size - size + i - 1])
                 {
-                    float v = Math.Max(Math.Max(low[low.Size - size + i] - high[high.Size - size + i], low[low.Size - size + i] - close[close.Size - size + i - 1]), close[close.Size - size + i - 1] - high[high.Size - size + i]);
-                    result.Add((high[high.Size - size + i-1] - high[high.Size - size + i]) / v * 100);
+                    float v = Math.Max(Math.Max(high[high.Size - size + i] - low[low.Size - size + i], high[high.Size - size + i] - close[close.Size - size + i - 1]), close[close.Size - size + i - 1] - low[low.Size - size + i]);
+                    result.Add((low[low.Size - size + i-1] - low[low.Size - size + i]) / v * 100);
                 }
                 else
                     result.Add(0);
             }
 
-            if (high.Current < high[high.Size - 2])
+            if (low.Current < low[low.Size - 2])
             {
-                float v = Math.Max(Math.Max(low.Current - high.Current, low.Current - close[close.Size - 2]), close[close.Size - 2] - high.Current);
-                result.Current = (high[high.Size - 2]-high.Current) / v * 100;
+                float v = Math.Max(Math.Max(high.Current - low.Current, high.Current - close[close.Size - 2]), close[close.Size - 2] - low.Current);
+                result.Current = (low[low.Size - 2]-low.Current) / v * 100;
             }
             else
                 result.Current = 0;

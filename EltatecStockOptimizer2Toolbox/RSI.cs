@@ -35,9 +35,9 @@ namespace Eltatec.StockOptimizer2.Toolbox
                     for (int k = i - period + 1; k < i + 1; k++)
                     {
                         if (values[k] > values[k - 1])
-                            a = a + (float)values[k] - (float)values[k - 1];
+                            a = a + values[k] - values[k - 1];
                         else
-                            b = b + (float)values[k - 1] - (float)values[k];
+                            b = b + values[k - 1] - values[k];
                     }
                     a = a / period;
                     b = b / period;
@@ -48,23 +48,23 @@ namespace Eltatec.StockOptimizer2.Toolbox
                     else
                         result.Add(100 - 100 / (1 + a / b));
 
-                    r.V1 = a;
-                    r.V2 = b;
+                    r.UpAverage = a;
+                    r.DownAverage = b;
                 }
                 else
                 {
                     // Saving the averages before they advance lets the live value be rebuilt from
                     // the last finished bar on every call.
-                    r.PV1 = r.V1;
-                    r.PV2 = r.V2;
+                    r.PreviousUpAverage = r.UpAverage;
+                    r.PreviousDownAverage = r.DownAverage;
 
-                    a = r.V1 * (period - 1);
-                    b = r.V2 * (period - 1);
+                    a = r.UpAverage * (period - 1);
+                    b = r.DownAverage * (period - 1);
 
                     if (values[i] > values[i - 1])
-                        a = a + (float)values[i] - (float)values[i - 1];
+                        a = a + values[i] - values[i - 1];
                     else
-                        b = b + (float)values[i - 1] - (float)values[i];
+                        b = b + values[i - 1] - values[i];
 
                     a = a / period;
                     b = b / period;
@@ -73,8 +73,8 @@ namespace Eltatec.StockOptimizer2.Toolbox
                         result.Add(100);
                     else
                         result.Add(100 - 100 / (1 + a / b));
-                    r.V1 = a;
-                    r.V2 = b;
+                    r.UpAverage = a;
+                    r.DownAverage = b;
                 }
             }
 
@@ -86,9 +86,9 @@ namespace Eltatec.StockOptimizer2.Toolbox
                 for (int k = values.Size - period; k < values.Size; k++)
                 {
                     if (values[k] > values[k - 1])
-                        a = a + (float)values[k] - (float)values[k - 1];
+                        a = a + values[k] - values[k - 1];
                     else
-                        b = b + (float)values[k - 1] - (float)values[k];
+                        b = b + values[k - 1] - values[k];
                 }
                 a = a / period;
                 b = b / period;
@@ -97,22 +97,23 @@ namespace Eltatec.StockOptimizer2.Toolbox
                     result.Current = 100;
                 else
                     result.Current = 100 - 100 / (1 + a / b);
-                r.V1 = a;
-                r.V2 = b;
+                r.UpAverage = a;
+                r.DownAverage = b;
             }
             else
             {
                 float a = 0;
                 float b = 0;
 
-                // Rebuild from PV1/PV2 rather than V1/V2 so the forming bar is not counted twice.
-                a = r.PV1 * (period - 1);
-                b = r.PV2 * (period - 1);
+                // Rebuild from the previous averages rather than the latest ones so the forming bar is
+                // not counted twice.
+                a = r.PreviousUpAverage * (period - 1);
+                b = r.PreviousDownAverage * (period - 1);
 
                 if (values.Current > values[values.Size - 2])
-                    a = a + (float)values.Current - (float)values[values.Size - 2];
+                    a = a + values.Current - values[values.Size - 2];
                 else
-                    b = b + (float)values[values.Size - 2] - (float)values.Current;
+                    b = b + values[values.Size - 2] - values.Current;
 
                 a = a / period;
                 b = b / period;
@@ -121,10 +122,10 @@ namespace Eltatec.StockOptimizer2.Toolbox
                     result.Current = 100;
                 else
                     result.Current = 100 - 100 / (1 + a / b);
-                // V1/V2 now hold values for the forming bar; the next finished bar is computed
-                // from them.
-                r.V1 = a;
-                r.V2 = b;
+                // UpAverage/DownAverage now hold values for the forming bar; the next finished bar is
+                // computed from them.
+                r.UpAverage = a;
+                r.DownAverage = b;
             }
 
             return result;
@@ -136,32 +137,32 @@ namespace Eltatec.StockOptimizer2.Toolbox
         /// </summary>
         class RsiVector : Vector
         {
-            float v1;   // Up average
-            float v2;   // Down average
-            float pv1;
-            float pv2;
+            float upAverage;
+            float downAverage;
+            float previousUpAverage;
+            float previousDownAverage;
 
             public RsiVector(int capacity) : base(capacity) { }
 
-            public float V1
+            public float UpAverage
             {
-                get { return v1; }
-                set { v1 = value; }
+                get { return upAverage; }
+                set { upAverage = value; }
             }
-            public float V2
+            public float DownAverage
             {
-                get { return v2; }
-                set { v2 = value; }
+                get { return downAverage; }
+                set { downAverage = value; }
             }
-            public float PV1
+            public float PreviousUpAverage
             {
-                get { return pv1; }
-                set { pv1 = value; }
+                get { return previousUpAverage; }
+                set { previousUpAverage = value; }
             }
-            public float PV2
+            public float PreviousDownAverage
             {
-                get { return pv2; }
-                set { pv2 = value; }
+                get { return previousDownAverage; }
+                set { previousDownAverage = value; }
             }
         }
     }
