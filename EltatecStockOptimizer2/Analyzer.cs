@@ -25,8 +25,8 @@ namespace Eltatec.StockOptimizer2 {
 		{
 		}
 
-		public Analyzer(int c) {
-			vector = new BarVector(c);
+		public Analyzer(int capacity) {
+			vector = new BarVector(capacity);
 			Register(new Add());
 			Register(new Subtract());
 			Register(new Multiply());
@@ -58,7 +58,7 @@ namespace Eltatec.StockOptimizer2 {
 		/// Marks results stale without discarding their vectors; the next Compute extends the kept
 		/// vector instead of rebuilding it.
 		/// </summary>
-		private void ResetCahce() {
+		private void ResetCache() {
 			foreach (Result result in cache) {
 				result.Computed = false;
 			}
@@ -67,13 +67,13 @@ namespace Eltatec.StockOptimizer2 {
 		public void Add(Bar bar) {
 			vector.Add(bar);
 			
-			ResetCahce();
+			ResetCache();
 		}
 		
 		public void Add(Bar[] bars) {
 			foreach (Bar bar in bars)
 				vector.Add(bar);
-			ResetCahce();
+			ResetCache();
 		}
 
 		public BarVector BarVector {
@@ -88,15 +88,13 @@ namespace Eltatec.StockOptimizer2 {
 						int volume)
 		{
 			vector.Add(time, open, low, high, close, volume);
-			ResetCahce();
+			ResetCache();
 		}
 
 
 		public void Add(long time, float price, int volume) {
-			DateTime tmpTime = new DateTime(time);
-				
 			vector.Add(time, price, volume);
-			ResetCahce();
+			ResetCache();
 		}
 
 		/// <summary>

@@ -12,7 +12,7 @@ namespace Eltatec.StockOptimizer2.Core {
 	/// Reports progress as an overall percentage of parameter combinations and a percentage of bars
 	/// in the current pass.
 	/// </summary>
-	public delegate void OptimizerCallback(int complited, int stage);
+	public delegate void OptimizerCallback(int completed, int stage);
 	
 	/// <summary>
 	/// Runs every combination of strategy variable values over the bars on a worker thread, keeps
@@ -112,11 +112,11 @@ namespace Eltatec.StockOptimizer2.Core {
         /// </summary>
         private void Optimize() {            
             try {
-                int complited = 0;
-                int stageComplited = 0;
+                int completed = 0;
+                int stageCompleted = 0;
 
                 if (callback != null)
-                    callback(complited, stageComplited);
+                    callback(completed, stageCompleted);
 
                 // The total combination count is used only to turn completed passes into a
                 // percentage.
@@ -153,9 +153,9 @@ namespace Eltatec.StockOptimizer2.Core {
                             // Bar-level progress goes through the callback only when the whole
                             // percent changes, which limits it to at most 100 calls per pass.
                             int progress = i * 100 / bars.Length;
-                            if (stageComplited != progress) {
-                                stageComplited = progress;
-                                callback(complited * 100 / counter, stageComplited);
+                            if (stageCompleted != progress) {
+                                stageCompleted = progress;
+                                callback(completed * 100 / counter, stageCompleted);
                             }
                         }
 
@@ -333,7 +333,7 @@ namespace Eltatec.StockOptimizer2.Core {
                     }
                     
                     if (callback != null)
-                        callback((++complited) * 100 / counter, 0);
+                        callback((++completed) * 100 / counter, 0);
                 }    
             } catch {
                 // Any exception, including ThreadAbortException, leaves no results but still
