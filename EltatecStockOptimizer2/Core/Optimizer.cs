@@ -216,9 +216,9 @@ namespace Eltatec.StockOptimizer2.Core {
                                     //swap
                                     if ( i != 0 && j == order[0] ) {
                                         //проверяем, прошел ли день
-                                        long is_swap = bars[i].time / 86400 - bars[i-1].time / 86400;
-                                        if ( is_swap > 0 )
-                                            m.Deal.Swap += (-1) * (m.Trade.Type == TradeType.Long ? longSwap : shortSwap) * is_swap;
+                                        long days = bars[i].time / 86400 - bars[i-1].time / 86400;
+                                        if ( days > 0 )
+                                            m.Deal.Swap += (-1) * (m.Trade.Type == TradeType.Long ? longSwap : shortSwap) * days;
                                     }
                                     //end swap
                                     
